@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Windows.Forms;
 using Xunit;
 
@@ -14,6 +16,8 @@ namespace XCMangler.Tests
         protected readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly string start = Directory.GetCurrentDirectory();
         protected readonly XCMangler form;
+        Process socat;
+        protected SerialPort device;
 
         protected FormTest()
         {
@@ -24,6 +28,26 @@ namespace XCMangler.Tests
             form = new XCMangler();
             form.Show();
             Application.DoEvents();
+        }
+
+        // socat makes a pty pair, COM1 in the folder and the board's end, which the test opens;
+        // then COM1 is chosen in the CommPort box.
+        protected void ChooseCOM1()
+        {
+            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=COM1 pty,raw,echo=0,link=board") { UseShellExecute = false, WorkingDirectory = folder });
+            Assert.True(Pump(() => File.Exists("COM1") && File.Exists("board")));
+            device = new SerialPort(Path.Combine(folder, "board"), 38400, Parity.Odd) { ReadTimeout = 2000 };
+            device.Open();
+            Find<ComboBox>("SelectCommPort").SelectedItem = "COM1";
+        }
+
+        // Reads count bytes from the board's end.
+        protected byte[] Received(int count)
+        {
+            byte[] bytes = new byte[count];
+            for (int got = 0; got < count; )
+                got += device.Read(bytes, got, count - got);
+            return bytes;
         }
 
         protected T Find<T>(string name) where T : Control
@@ -46,6 +70,12 @@ namespace XCMangler.Tests
         public virtual void Dispose()
         {
             form.Dispose();
+            if (socat != null)
+            {
+                device.Close();
+                socat.Kill();
+                socat.WaitForExit();
+            }
             Directory.SetCurrentDirectory(start);
             Directory.Delete(folder, true);
         }
