@@ -34,6 +34,7 @@ namespace XCMangler
         private System.Windows.Forms.RichTextBox LogTextBox2;
         private System.Globalization.NumberFormatInfo numberInfo = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
         private System.Windows.Forms.CheckBox EnableLog1;
+        private System.Windows.Forms.Timer RxPoll;
 
         private void InitializeComponent()
         {
@@ -48,6 +49,7 @@ namespace XCMangler
             this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
             this.LogTextBox2 = new System.Windows.Forms.RichTextBox();
             this.EnableLog1 = new System.Windows.Forms.CheckBox();
+            this.RxPoll = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
             // XCSelectedCmd
@@ -160,6 +162,13 @@ namespace XCMangler
             this.EnableLog1.TabIndex = 8;
             this.EnableLog1.Text = "Enable Logging";
             this.EnableLog1.UseVisualStyleBackColor = true;
+            // 
+            // RxPoll
+            // 
+            // Mono's SerialPort never raises DataReceived, so under Mono the port is polled instead.
+            this.RxPoll.Enabled = Type.GetType("Mono.Runtime") != null;
+            this.RxPoll.Interval = 50;
+            this.RxPoll.Tick += new System.EventHandler(this.RxPoll_Tick);
             // 
             // XCMangler
             // 
@@ -349,6 +358,12 @@ namespace XCMangler
             {
             }
         }
+        private void RxPoll_Tick(object sender, EventArgs e)
+        {
+            if (sPort.IsOpen && sPort.BytesToRead != 0)
+                sPort_DataReceived(sPort, null);
+        }
+
         void WriteLogEntry(string strLog)
         {
             string Filename = "XCCmdLog.txt";
