@@ -13,7 +13,7 @@ namespace XCMangler.Tests
     // Each test gets a new folder holding the shipped command files, and the form shown in it.
     public abstract class FormTest : IDisposable
     {
-        protected readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly string start = Directory.GetCurrentDirectory();
         protected readonly XCMangler form;
         Process socat;
@@ -67,7 +67,7 @@ namespace XCMangler.Tests
             return done();
         }
 
-        public virtual void Dispose()
+        public void Dispose()
         {
             form.Dispose();
             if (socat != null)
