@@ -392,11 +392,12 @@ namespace XCMangler
         {
 
             // DataReceived fires on a worker thread, so the decode is re-run on the UI thread
-            // through Invoke.
+            // through sPort_DataReceived, which discards its exceptions. BeginInvoke does not
+            // wait, as sPort.Close on the UI thread waits for this handler to return.
             if (this.LogTextBox1.InvokeRequired)
             {
-                LogTextBox1Callback d = new LogTextBox1Callback(UpdateLogTextBox1);
-                this.Invoke(d, new object[] { });
+                System.IO.Ports.SerialDataReceivedEventHandler d = new System.IO.Ports.SerialDataReceivedEventHandler(sPort_DataReceived);
+                this.BeginInvoke(d, new object[] { sPort, null });
             }
             else
             {
