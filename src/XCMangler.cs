@@ -342,7 +342,16 @@ namespace XCMangler
             }
 
             sPort.PortName = SelectCommPort.Text;
-            sPort.Open();
+            try
+            {
+                sPort.Open();
+            }
+            catch (Exception ex)
+            {
+                // A port that is absent or in use is reported and left closed.
+                MessageBox.Show(ex.Message);
+                return;
+            }
             sPort.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(sPort_DataReceived);
         }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -22,6 +23,26 @@ namespace XCMangler.Tests
         {
             Assert.True(form.sPort.IsOpen);
             Assert.Equal("COM1", form.sPort.PortName);
+        }
+
+        [Fact]
+        public void AnAbsentPortIsReportedAndLeftClosed()
+        {
+            bool reported = false;
+            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true };
+            answer.Tick += (sender, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
+                if (box != null)
+                {
+                    reported = true;
+                    box.Close();
+                }
+            };
+            Find<ComboBox>("SelectCommPort").SelectedItem = "COM2";
+            answer.Dispose();
+            Assert.True(reported);
+            Assert.False(form.sPort.IsOpen);
         }
 
         [Fact]
