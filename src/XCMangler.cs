@@ -277,7 +277,11 @@ namespace XCMangler
 
         private void SendCmd_Click(object sender, EventArgs e)
         {
-            ACPSendCmd(XCSelectedCmd.Text);
+            // Nothing can be written before a port is opened from the CommPort box.
+            if (sPort.IsOpen)
+                ACPSendCmd(XCSelectedCmd.Text);
+            else
+                MessageBox.Show("Choose a CommPort first.");
         }
 
         private void ACPSendCmd(string strCommand)

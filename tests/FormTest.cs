@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -48,6 +49,25 @@ namespace XCMangler.Tests
             for (int got = 0; got < count; )
                 got += device.Read(bytes, got, count - got);
             return bytes;
+        }
+
+        // Runs act, closing the message box that it shows; tells whether it showed one.
+        protected bool Reported(Action act)
+        {
+            bool reported = false;
+            Timer answer = new Timer { Interval = 100, Enabled = true };
+            answer.Tick += (sender, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
+                if (box != null)
+                {
+                    reported = true;
+                    box.Close();
+                }
+            };
+            act();
+            answer.Dispose();
+            return reported;
         }
 
         protected T Find<T>(string name) where T : Control

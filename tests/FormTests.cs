@@ -15,6 +15,13 @@ namespace XCMangler.Tests
         }
 
         [Fact]
+        public void SendCmdBeforeAPortIsChosenIsReported()
+        {
+            Find<ComboBox>("XCSelectedCmd").Text = "GetUID";
+            Assert.True(Reported(() => Find<Button>("SendCmd").PerformClick()));
+        }
+
+        [Fact]
         public void CloseClosesTheForm()
         {
             Assert.True(Pump(() => Form.ActiveForm == form));

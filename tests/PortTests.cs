@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -28,20 +27,7 @@ namespace XCMangler.Tests
         [Fact]
         public void AnAbsentPortIsReportedAndLeftClosed()
         {
-            bool reported = false;
-            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true };
-            answer.Tick += (sender, e) =>
-            {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
-                if (box != null)
-                {
-                    reported = true;
-                    box.Close();
-                }
-            };
-            Find<ComboBox>("SelectCommPort").SelectedItem = "COM2";
-            answer.Dispose();
-            Assert.True(reported);
+            Assert.True(Reported(() => Find<ComboBox>("SelectCommPort").SelectedItem = "COM2"));
             Assert.False(form.sPort.IsOpen);
         }
 
