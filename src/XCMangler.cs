@@ -364,7 +364,7 @@ namespace XCMangler
             try
             {
                 // Exceptions such as a TimeoutException after the 500 ms ReadTimeout are
-                // discarded, so a partial frame is simply lost.
+                // discarded; the rest of a partial frame is decoded on the next call.
                 UpdateLogTextBox1();
             }
             catch
@@ -400,6 +400,16 @@ namespace XCMangler
             }
         }
 
+        // The decode state is kept between calls, as a frame may arrive in more than one piece.
+        private int[] RxBuffer = new int[2048];
+        private int cnt = 0;
+        private int OrgDataLen = 0;
+        private int RestByte = 255;
+        private int DataLenRemain = 0;
+        private int RemainDataLen = 0;
+        private bool cmdLen = false;
+        private bool setModle = false;
+
         private delegate void LogTextBox1Callback();
         private void UpdateLogTextBox1()
         {
@@ -416,15 +426,7 @@ namespace XCMangler
             {
                 #region SPI LOOPBACK Decode
 
-                int[] RxBuffer = new int[2048];
-                int cnt = 0;
                 int i = 0;
-                int OrgDataLen = 0;
-                int RestByte = 255;
-                int DataLenRemain = 0;
-                int RemainDataLen = 0;
-                bool cmdLen = false;
-                bool setModle = false;
                 bool NewCmd = false;
 
                 // Frames are decoded as a marker byte (0x0E or 0x07), a length byte N, then the

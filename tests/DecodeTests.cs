@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -44,6 +45,15 @@ namespace XCMangler.Tests
             Answer("0E 03 20 01 55 \n      21 02 56 \n07 02 30 00 \n      31 01 \n",
                 0xFF, 0x01, 0x0E, 0x03, 0x20, 0x01, 0x99, 0x55, 0x21, 0x02, 0x99, 0x56,
                 0x07, 0x02, 0x30, 0x00, 0x99, 0x31, 0x01, 0x99);
+        }
+
+        [Fact]
+        public void AFrameThatArrivesInTwoPiecesIsDecodedWhole()
+        {
+            device.Write(new byte[] { 0x0E, 0x02, 0x40, 0x01, 0x00 }, 0, 5);
+            Thread.Sleep(100);
+            Assert.True(Pump(() => form.sPort.BytesToRead == 0));
+            Answer("0E 02 40 01 \n      CC DD \n", 0xCC, 0xDD, 0x00);
         }
 
         [Fact]
