@@ -476,6 +476,7 @@ namespace XCMangler
                         if (setModle)
                         {
                             RxBuffer[cnt] = sPort.ReadByte();
+                            cnt++;
                             DataLenRemain--;
                             RemainDataLen--;
                             break;

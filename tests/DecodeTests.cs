@@ -48,6 +48,12 @@ namespace XCMangler.Tests
         }
 
         [Fact]
+        public void ASetModeFrameKeepsItsTwoBytes()
+        {
+            Answer("0E 01 AA \n      BB \n", 0x0E, 0x01, 0xAA, 0xBB);
+        }
+
+        [Fact]
         public void AFrameThatArrivesInTwoPiecesIsDecodedWhole()
         {
             device.Write(new byte[] { 0x0E, 0x02, 0x40, 0x01, 0x00 }, 0, 5);
