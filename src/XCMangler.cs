@@ -486,9 +486,10 @@ namespace XCMangler
                             RxBuffer[cnt] = sPort.ReadByte();
                             if (cmdLen && DataLenRemain == 0)
                             {
+                                //Discard Last padding byte
                                 // Once the count is exhausted on an odd frame, the byte just read
-                                // overwrites the previous slot and cnt does not advance.
-                                RxBuffer[cnt - 1] = RxBuffer[cnt];      //Discard Last padding byte
+                                // is the padding. cnt does not advance, so the next byte read
+                                // overwrites it.
                             }
                             else
                             {

@@ -4,9 +4,8 @@
 It opens a pseudo-terminal, links it as COM1 (or the name given) in the current folder, prints
 each command line that it receives, and answers it with one SPI loopback frame, as XCMangler
 decodes it: marker 0E, length N (the bytes of the line), then the N bytes sent and the same N
-bytes looped back. Each half is followed by one padding byte when N is even; when N is odd its
-padding byte stands before its last byte; a one-byte line gets no padding. A line is the bytes
-that arrive together: XCMangler pauses 160 ms after each line.
+bytes looped back. Each half is followed by one padding byte, except on a one-byte line. A
+line is the bytes that arrive together: XCMangler pauses 160 ms after each line.
 
     python3 xcdevice.py [NAME]
 
@@ -23,9 +22,7 @@ PADDING = 0x00
 def half(line):
     if len(line) == 1:
         return line
-    if len(line) % 2 == 0:
-        return line + bytes([PADDING])
-    return line[:-1] + bytes([PADDING]) + line[-1:]
+    return line + bytes([PADDING])
 
 
 def frame(line):
