@@ -342,8 +342,10 @@ namespace XCMangler
             if (sPort.IsOpen == true)
             {
                 sPort.Close();
-                sPort.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(sPort_DataReceived);
             }
+            // InitializeComponent attaches the handler too, so it is detached before it is
+            // attached again below, and runs once for each receive event.
+            sPort.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(sPort_DataReceived);
 
             sPort.PortName = SelectCommPort.Text;
             try
