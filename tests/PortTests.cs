@@ -29,6 +29,8 @@ namespace XCMangler.Tests
         {
             Assert.True(Reported(() => Find<ComboBox>("SelectCommPort").SelectedItem = "COM2"));
             Assert.False(form.sPort.IsOpen);
+            Find<ComboBox>("SelectCommPort").SelectedItem = "COM1";
+            Assert.True(form.sPort.IsOpen);
         }
 
         [Fact]
