@@ -25,11 +25,11 @@ namespace XCMangler.Tests
         }
 
         [Fact]
-        public void AnAbsentPortIsReportedAndLeftClosed()
+        public void AnAbsentPortIsReportedAndLeftClosedTillCOM1IsChosenAgain()
         {
             Assert.True(Reported(() => Find<ComboBox>("SelectCommPort").SelectedItem = "COM2"));
             Assert.False(form.sPort.IsOpen);
-            Find<ComboBox>("SelectCommPort").SelectedItem = "COM1";
+            Assert.False(Reported(() => Find<ComboBox>("SelectCommPort").SelectedItem = "COM1"));
             Assert.True(form.sPort.IsOpen);
         }
 
