@@ -418,7 +418,7 @@ namespace XCMangler
 
             // DataReceived fires on a worker thread, so the decode is re-run on the UI thread
             // through sPort_DataReceived, which discards its exceptions. BeginInvoke does not
-            // wait, as sPort.Close on the UI thread waits for this handler to return.
+            // wait for the UI thread, which may be in sPort.Close waiting for this handler.
             if (this.LogTextBox1.InvokeRequired)
             {
                 System.IO.Ports.SerialDataReceivedEventHandler d = new System.IO.Ports.SerialDataReceivedEventHandler(sPort_DataReceived);
