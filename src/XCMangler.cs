@@ -410,7 +410,7 @@ namespace XCMangler
         private int DataLenRemain = 0;
         private int RemainDataLen = 0;
         private bool cmdLen = false;
-        private bool setModle = false;
+        private bool setMode = false;
 
         private delegate void LogTextBox1Callback();
         private void UpdateLogTextBox1()
@@ -462,10 +462,10 @@ namespace XCMangler
                             if (DataLenRemain % 2 != 0)    //Transfer Data is odd
                                 cmdLen = true;
                             cmdstr = cmdstr + DataLenRemain.ToString("X2", numberInfo) + " ";
-                            // N == 1 is handled as a single-byte frame: setModle makes the loop
+                            // N == 1 is handled as a single-byte frame: setMode makes the loop
                             // read one byte and leave.
                             if (DataLenRemain == 0x01)     //SPI Set Mode
-                                setModle = true;
+                                setMode = true;
                             // RemainDataLen counts the data bytes still to come, at two per length
                             // unit. For example, N = 3 expects 6 bytes, and OrgDataLen keeps that
                             // 6 for the split below.
@@ -475,7 +475,7 @@ namespace XCMangler
                     }
                     while (DataLenRemain > 0)
                     {
-                        if (setModle)
+                        if (setMode)
                         {
                             RxBuffer[cnt] = sPort.ReadByte();
                             cnt++;
@@ -562,7 +562,7 @@ namespace XCMangler
                             cmdstr = "";
 
                             RestByte = 255;
-                            setModle = false;
+                            setMode = false;
                             cmdLen = false;
                         }
                     }
