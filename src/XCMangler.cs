@@ -409,7 +409,7 @@ namespace XCMangler
         private int RestByte = 255;
         private int DataLenRemain = 0;
         private int RemainDataLen = 0;
-        private bool cmdLen = false;
+        private bool oddDataLen = false;
         private bool setMode = false;
 
         private delegate void LogTextBox1Callback();
@@ -457,10 +457,10 @@ namespace XCMangler
                         else
                         {
                             DataLenRemain = sPort.ReadByte();
-                            // An odd N sets cmdLen, which makes the pair loop below drop one
+                            // An odd N sets oddDataLen, which makes the pair loop below drop one
                             // padding byte at the end.
                             if (DataLenRemain % 2 != 0)    //Transfer Data is odd
-                                cmdLen = true;
+                                oddDataLen = true;
                             cmdstr = cmdstr + DataLenRemain.ToString("X2", numberInfo) + " ";
                             // N == 1 is handled as a single-byte frame: setMode makes the loop
                             // read one byte and leave.
@@ -486,7 +486,7 @@ namespace XCMangler
                         for (int j = 0; j < 2; j++)
                         {
                             RxBuffer[cnt] = sPort.ReadByte();
-                            if (cmdLen && DataLenRemain == 0)
+                            if (oddDataLen && DataLenRemain == 0)
                             {
                                 //Discard Last padding byte
                                 // Once the count is exhausted on an odd frame, the byte just read
@@ -504,7 +504,7 @@ namespace XCMangler
 
                     if (DataLenRemain == 0)
                     {
-                        if (!cmdLen)
+                        if (!oddDataLen)
                             RxBuffer[cnt] = sPort.ReadByte();
 
                         // DataLenRemain is refilled from RemainDataLen, so the pair loop runs
@@ -563,7 +563,7 @@ namespace XCMangler
 
                             RestByte = 255;
                             setMode = false;
-                            cmdLen = false;
+                            oddDataLen = false;
                         }
                     }
                 }
