@@ -412,7 +412,6 @@ namespace XCMangler
         private bool oddDataLen = false;
         private bool setMode = false;
 
-        private delegate void LogTextBox1Callback();
         private void UpdateLogTextBox1()
         {
 
